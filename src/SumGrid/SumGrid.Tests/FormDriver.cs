@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SumGrid.Tests
+{
+    // Drives a real Form1 from a fresh working directory, as ../shared/NOTES.md describes.
+    public class FormDriver : IDisposable
+    {
+        public readonly _100.Form1 Form;
+        public readonly string Folder;
+
+        public FormDriver(string folder = null)
+        {
+            Folder = folder ?? Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            Environment.CurrentDirectory = Folder;
+            Form = new _100.Form1();
+            Form.Show();
+        }
+
+        public Control Find(string text) => Form.Controls.Cast<Control>().First(c => c.Text == text);
+
+        public string Label(string start) => Form.Controls.OfType<Label>().First(l => l.Text.StartsWith(start)).Text;
+
+        public ComboBox Combo(int index) => Form.Controls.OfType<ComboBox>().OrderBy(c => c.Left).ElementAt(index);
+
+        public Panel Panel => Form.Controls.OfType<Panel>().First();
+
+        public int Size => (int)Math.Sqrt(Panel.Controls.OfType<TextBox>().Count());
+
+        public TextBox Cell(int row, int col) => Panel.Controls.OfType<TextBox>().ElementAt(row * Size + col);
+
+        public int[,] Values()
+        {
+            var values = new int[Size, Size];
+            for (var r = 0; r < Size; r++)
+                for (var c = 0; c < Size; c++)
+                    values[r, c] = int.Parse(Cell(r, c).Text);
+            return values;
+        }
+
+        // Runs an action, closes each message box it opens and answers its file dialogs with the paths given.
+        public List<string> Run(Action action, params string[] paths)
+        {
+            var messages = new List<string>();
+            var answers = new Queue<string>(paths);
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (var open in Application.OpenForms.Cast<Form>().Where(f => f != Form).ToList())
+                {
+                    var field = open.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                    if (field != null)
+                    {
+                        messages.Add((string)field.GetValue(open));
+                        open.Close();
+                    }
+                    else if (open.GetType().Name == "DialogForm")
+                    {
+                        var controls = All(open).ToList();
+                        controls.OfType<ComboBox>().First(c => c.Text == "").Text = answers.Dequeue();
+                        controls.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+                    }
+                }
+            };
+            timer.Start();
+            action();
+            Application.DoEvents();
+            timer.Stop();
+            return messages;
+        }
+
+        public List<string> Click(string text, params string[] paths) => Run(((Button)Find(text)).PerformClick, paths);
+
+        public void Solve() => Click("Solve");
+
+        private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+        public void Dispose()
+        {
+            Form.Close();
+            Form.Dispose();
+        }
+    }
+}
