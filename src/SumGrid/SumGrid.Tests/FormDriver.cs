@@ -70,9 +70,15 @@ namespace SumGrid.Tests
                 }
             };
             timer.Start();
-            action();
-            Application.DoEvents();
-            timer.Stop();
+            try
+            {
+                action();
+                Application.DoEvents();
+            }
+            finally
+            {
+                timer.Dispose();
+            }
             return messages;
         }
 
@@ -84,7 +90,10 @@ namespace SumGrid.Tests
 
         public void Dispose()
         {
-            Form.Close();
+            // The form's timers are not its components: stop them, or they tick on its disposed cells.
+            foreach (var field in typeof(_100.Form1).GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.FieldType == typeof(Timer)))
+                ((Timer)field.GetValue(Form)).Dispose();
+            Run(Form.Close);
             Form.Dispose();
         }
     }

@@ -483,7 +483,7 @@ namespace _100
             PuzzleTimer.Start();
             BoardSize = size;
             BuildGrid(size);
-            var solution = GenerateSolution(size);
+            var solution = GenerateSolutionWithRandom(size, rnd);
             solution2 = solution;
             for (var r = 0; r < size; r++)
             {
@@ -1149,6 +1149,7 @@ namespace _100
             GenerateSolutionWithRandom(
                 size,
                 dailyRng);
+            solution2 = solution;
 
             for (var r = 0; r < size; r++)
             {
@@ -1249,8 +1250,8 @@ namespace _100
 
             int remainder = TargetSum % size;
 
-            for (int i = 0; i < remainder; i++)
-                solution[i, i]++;
+            for (int i = 0; i < size; i++)
+                solution[i, i] += remainder;
 
             // Step 3:
             // Row-column preserving rectangle swaps
