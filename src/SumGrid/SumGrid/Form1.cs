@@ -1323,7 +1323,7 @@ namespace _100
         {
             TextBox txt = (TextBox)sender;
 
-            if (string.IsNullOrWhiteSpace(txt.Text))
+            if (NotesMode || string.IsNullOrWhiteSpace(txt.Text))
                 return;
 
             if (!int.TryParse(txt.Text, out var value))
