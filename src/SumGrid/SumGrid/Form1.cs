@@ -2517,7 +2517,7 @@ namespace _100
 
                 "Hints Used: " + HintsUsed + Environment.NewLine +
                 "Mistakes: " + MistakesMade + Environment.NewLine +
-                "Achievements:" + Environment.NewLine +
+                "Achievements: " + string.Join(", ", Achievements) + Environment.NewLine +
 
             "Total Time: " +
             TimeSpan
