@@ -1851,6 +1851,8 @@ namespace _100
 
             if (CustomCreatorMode)
             {
+                BoardSize = Convert.ToInt32(cboSize.Text);
+                solution2 = new int[BoardSize, BoardSize];
                 BuildGrid(
                     Convert.ToInt32(cboSize.Text));
 
@@ -1891,8 +1893,13 @@ namespace _100
             TextBox txt =
                 (TextBox)sender;
 
-            if (txt.BackColor ==
-                Color.LightYellow)
+            var index = Grid.Cast<TextBox>().ToList().IndexOf(txt);
+            var row = index / BoardSize;
+            var col = index % BoardSize;
+
+            FixedCells[row, col] = !FixedCells[row, col];
+
+            if (!FixedCells[row, col])
             {
                 txt.BackColor =
                     Color.LightCyan;
@@ -1900,7 +1907,7 @@ namespace _100
             else
             {
                 txt.BackColor =
-                    Color.LightYellow;
+                    CurrentTheme.FixedCell;
             }
         }
 
@@ -1964,8 +1971,7 @@ namespace _100
                         }
 
                         var locked =
-                            Grid[r, c].BackColor
-                            == CurrentTheme.FixedCell;
+                            FixedCells[r, c];
 
                         sw.WriteLine(
                             $"{value},{locked}");
