@@ -28,5 +28,29 @@ namespace SumGrid.Tests
                 Assert.Equal(new[] { $"Player|{score}|{1000 - score}" }, File.ReadAllLines(Path.Combine(driver.Folder, "leaderboard.dat")));
             }
         }
+
+        [Fact]
+        public void CheckRefusesAnEmptyCellAValueOutOfRangeAndAWrongRowOrColumnAndCountsTheMistakes()
+        {
+            using (var driver = new FormDriver())
+            {
+                Assert.Equal(new[] { "Invalid number detected." }, driver.Click("Check"));
+
+                driver.Solve();
+                var first = driver.Cell(0, 0);
+                var second = driver.Cell(0, 1);
+                var value = int.Parse(first.Text);
+                first.Text = "101";
+                Assert.Equal(new[] { "Cell (1,1) must contain a value between 0 and 100." }, driver.Click("Check"));
+                first.Text = (value + 1).ToString();
+                Assert.Equal(new[] { "Row 1 <> 100" }, driver.Click("Check"));
+                second.Text = (int.Parse(second.Text) - 1).ToString();
+                Assert.Equal(new[] { "Column 1 <> 100" }, driver.Click("Check"));
+
+                var won = driver.Win();
+                Assert.Equal("2", won["Mistakes"]);
+                Assert.Equal(1000 - int.Parse(won["Seconds"]) - 2 * 25, int.Parse(won["Score"]));
+            }
+        }
     }
 }

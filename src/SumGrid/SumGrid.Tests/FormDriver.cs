@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -22,6 +24,8 @@ namespace SumGrid.Tests
             Environment.CurrentDirectory = Folder;
             Form = new _100.Form1();
             Form.Show();
+            Form.Activate();
+            Application.DoEvents();
         }
 
         public Control Find(string text) => Form.Controls.Cast<Control>().First(c => c.Text == text);
@@ -35,6 +39,14 @@ namespace SumGrid.Tests
         public int Size => (int)Math.Sqrt(Panel.Controls.OfType<TextBox>().Count());
 
         public TextBox Cell(int row, int col) => Panel.Controls.OfType<TextBox>().ElementAt(row * Size + col);
+
+        public List<TextBox> Editable => Panel.Controls.OfType<TextBox>().Where(t => !t.ReadOnly).ToList();
+
+        // The live totals beside the grid: the rows' first, then the columns'.
+        public string Total(int index) => Panel.Controls.OfType<Label>().ElementAt(index).Text;
+
+        // What a cell must hold for its row to reach 100, where it is the row's only empty cell.
+        public int Need(TextBox cell) => 100 - int.Parse(Total(Panel.Controls.IndexOf(cell) / Size).Split(' ')[0]);
 
         public int[,] Values()
         {
@@ -85,6 +97,27 @@ namespace SumGrid.Tests
         public List<string> Click(string text, params string[] paths) => Run(((Button)Find(text)).PerformClick, paths);
 
         public void Solve() => Click("Solve");
+
+        // Solves the grid and checks it: the lines of the "Correct!" message by their names, and the score's seconds.
+        public Dictionary<string, string> Win()
+        {
+            Solve();
+            var lines = Click("Check").Last().Split('\n');
+            Assert.Equal("Correct!", lines[0]);
+            var won = lines.Skip(1).Select(l => l.Split(new[] { ": " }, 2, StringSplitOptions.None)).ToDictionary(p => p[0], p => p[1]);
+            won["Seconds"] = ((int)TimeSpan.Parse("00:" + won["Time"]).TotalSeconds).ToString();
+            return won;
+        }
+
+        public void Wait(int milliseconds)
+        {
+            var end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
 
         private static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
