@@ -7,7 +7,7 @@ namespace SumGrid.Tests
     public class TypingTests
     {
         [Fact]
-        public void TypingUpdatesTheTotalsTheProgressAndTheSolveChance()
+        public void TypingOrClearingACellUpdatesTheTotalsTheProgressAndTheSolveChance()
         {
             using (var driver = new FormDriver())
             {
@@ -21,6 +21,11 @@ namespace SumGrid.Tests
                 Assert.Equal((right + 7 + 33).ToString(), driver.Total(4));
                 Assert.Equal("Progress: 33%", driver.Label("Progress:"));
                 Assert.Equal("Solve Chance: 25%", driver.Label("Solve Chance:"));
+
+                var before = int.Parse(driver.Total(0).Split(' ')[0]) - right;
+                cells[0].Text = "";
+                Assert.Equal($"{before} / 100", driver.Total(0));
+                Assert.Equal("Solve Chance: 0%", driver.Label("Solve Chance:"));
             }
         }
 

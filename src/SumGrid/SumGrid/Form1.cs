@@ -1376,6 +1376,8 @@ namespace _100
         private void GridCell_TextChanged(object sender, EventArgs e)
         {
             TextBox txt = (TextBox)sender;
+            UpdateLiveTotals();
+            UpdateSolveProbability();
             if (NotesMode)
             {
                 txt.Font = new Font("Segoe UI", 7, FontStyle.Italic);
@@ -1421,8 +1423,6 @@ namespace _100
 
             ValidateRowsAndColumns();
             UpdateProgress();
-            UpdateLiveTotals();
-            UpdateSolveProbability();
             if (txt.Focused)
                 HighlightSelectedRowColumn();
 
