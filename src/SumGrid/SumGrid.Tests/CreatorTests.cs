@@ -31,6 +31,7 @@ namespace SumGrid.Tests
                 Assert.Empty(driver.Click("Save Custom", path));
                 var expected = new[] { "4", "100" }.Concat(values.Select((v, i) => $"{v},{i == 5 || i == 10}"));
                 Assert.Equal(expected, File.ReadAllLines(path));
+                Assert.Equal(new[] { "Number of Solutions: 0" }, driver.Click("Count Solutions"));
             }
         }
 
