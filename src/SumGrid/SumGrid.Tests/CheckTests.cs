@@ -7,11 +7,11 @@ namespace SumGrid.Tests
     public class CheckTests
     {
         [Fact]
-        public void ASolvedGridIsCorrectAndScoresInTheProfileAchievementsAndLeaderboard()
+        public void ASolvedGridIsCorrectAndScoresInTheProfileAchievementsAndLeaderboardOnce()
         {
             using (var driver = new FormDriver())
             {
-                driver.Solve();
+                driver.Answer();
                 var messages = driver.Click("Check");
 
                 Assert.Contains(messages, m => m.EndsWith("First Win"));
@@ -26,6 +26,15 @@ namespace SumGrid.Tests
                 Assert.Contains("Games Won: 1", profile);
                 Assert.Contains("Achievements: First Win", profile);
                 Assert.Equal(new[] { $"Player|{score}|{1000 - score}" }, File.ReadAllLines(Path.Combine(driver.Folder, "leaderboard.dat")));
+
+                // Neither a second Check nor a Check after Solve is another win.
+                Assert.Equal(new[] { "Correct!" }, driver.Click("Check"));
+                driver.Click("New");
+                driver.Solve();
+                Assert.Equal(new[] { "Correct!" }, driver.Click("Check"));
+                driver.Click("Player Profile");
+                Assert.Contains("Games Won: 1", driver.Label("PLAYER PROFILE"));
+                Assert.Single(File.ReadAllLines(Path.Combine(driver.Folder, "leaderboard.dat")));
             }
         }
 
@@ -36,7 +45,7 @@ namespace SumGrid.Tests
             {
                 Assert.Equal(new[] { "Invalid number detected." }, driver.Click("Check"));
 
-                driver.Solve();
+                driver.Answer();
                 var first = driver.Cell(0, 0);
                 var second = driver.Cell(0, 1);
                 var value = int.Parse(first.Text);

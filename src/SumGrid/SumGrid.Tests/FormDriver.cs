@@ -18,13 +18,19 @@ namespace SumGrid.Tests
         public readonly _100.Form1 Form;
         public readonly string Folder;
 
-        public FormDriver(string folder = null)
+        // A seeded form starts again on the puzzle that Random(0) makes, so that a test knows its cells.
+        public FormDriver(string folder = null, bool seeded = true)
         {
             Folder = folder ?? Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             Environment.CurrentDirectory = Folder;
             Form = new _100.Form1();
             Form.Show();
             Form.Activate();
+            if (seeded)
+            {
+                typeof(_100.Form1).GetField("rnd", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Form, new Random(0));
+                ((Button)Find("New")).PerformClick();
+            }
             Application.DoEvents();
         }
 
@@ -98,10 +104,17 @@ namespace SumGrid.Tests
 
         public void Solve() => Click("Solve");
 
-        // Solves the grid and checks it: the lines of the "Correct!" message by their names, and the score's seconds.
+        // Types the solution into every cell, as a player would.
+        public void Answer()
+        {
+            foreach (var cell in Panel.Controls.OfType<TextBox>())
+                cell.Text = cell.Tag.ToString();
+        }
+
+        // Answers the grid and checks it: the lines of the "Correct!" message by their names, and the score's seconds.
         public Dictionary<string, string> Win()
         {
-            Solve();
+            Answer();
             var lines = Click("Check").Last().Split('\n');
             Assert.Equal("Correct!", lines[0]);
             var won = lines.Skip(1).Select(l => l.Split(new[] { ": " }, 2, StringSplitOptions.None)).ToDictionary(p => p[0], p => p[1]);

@@ -28,7 +28,7 @@ namespace SumGrid.Tests
         }
 
         [Fact]
-        public void TheProfileIsWrittenOnCloseAndShownAtTheNextStart()
+        public void TheProfileAndItsAchievementsAreWrittenOnCloseAndShownAtTheNextStart()
         {
             string folder;
             string score;
@@ -40,12 +40,13 @@ namespace SumGrid.Tests
                 score = won["Score"];
                 seconds = won["Seconds"];
             }
-            Assert.Equal(new[] { "Player", "1", "1", score, score, seconds }, File.ReadAllLines(Path.Combine(folder, "playerprofile.dat")));
+            Assert.Equal(new[] { "Player", "1", "1", score, score, seconds, "First Win,Speed Runner,Perfect Game" }, File.ReadAllLines(Path.Combine(folder, "playerprofile.dat")));
 
             using (var driver = new FormDriver(folder))
             {
                 var profile = driver.Click("Player Profile").Single();
                 Assert.Contains("Games Played: 1\nGames Won: 1\nWin Rate: 100.0%\nBest Score: " + score + "\nAverage Score: " + score, profile);
+                Assert.Contains("Achievements: First Win, Speed Runner, Perfect Game", profile);
             }
         }
 

@@ -39,6 +39,18 @@ namespace SumGrid.Tests
                 Assert.Equal("1", won["Mistakes"]);
                 Assert.Equal(1000 - int.Parse(won["Seconds"]) - 25 - 25, int.Parse(won["Score"]));
 
+                // A larger board in another theme loads over a smaller one.
+                driver.Combo(0).SelectedItem = "4";
+                driver.Click("New");
+                var large = Path.Combine(driver.Folder, "large.sav");
+                Assert.Empty(driver.Click("Save", large));
+                driver.Combo(0).SelectedItem = "3";
+                driver.Combo(3).SelectedItem = "Ocean";
+                driver.Click("New");
+                Assert.Empty(driver.Click("Load", large));
+                Assert.Equal(4, driver.Size);
+                Assert.Equal("Purple", driver.Combo(3).Text);
+
                 var other = Path.Combine(driver.Folder, "other.sav");
                 File.WriteAllText(other, "not a save");
                 Assert.StartsWith("Failed to load save.", driver.Click("Load", other).Single());

@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Windows.Forms;
 using Xunit;
 
 namespace SumGrid.Tests
@@ -5,13 +7,15 @@ namespace SumGrid.Tests
     public class StartTests
     {
         [Fact]
-        public void TheProgramStartsWithTheFirstEasyPuzzle()
+        public void TheProgramStartsWithAnEasyPuzzleOfItsOwn()
         {
-            using (var driver = new FormDriver())
+            using (var driver = new FormDriver(seeded: false))
+            using (var other = new FormDriver(seeded: false))
             {
                 Assert.Equal("Puzzle Generated (Easy)", driver.Label("Puzzle Generated"));
                 Assert.Equal(3, driver.Size);
                 Assert.Equal("100", driver.Combo(2).Text);
+                Assert.NotEqual(driver.Panel.Controls.OfType<TextBox>().Select(t => (t.Tag, t.ReadOnly)), other.Panel.Controls.OfType<TextBox>().Select(t => (t.Tag, t.ReadOnly)));
             }
         }
     }

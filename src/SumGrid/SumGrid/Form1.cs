@@ -19,7 +19,7 @@ namespace _100
         private bool[,] FixedCells;
         private int BoardSize = 3;
         private ComboBox cboDifficulty = new ComboBox();
-        private readonly Random rnd = new Random(0);
+        private readonly Random rnd = new Random();
         private Label lblTimer = new Label();
         private System.Windows.Forms.Timer PuzzleTimer = new System.Windows.Forms.Timer();
         private int ElapsedSeconds = 0;
@@ -616,6 +616,12 @@ namespace _100
                 }
             }
 
+            if (!PuzzleTimer.Enabled)
+            {
+                MessageBox.Show("Correct!");
+                return;
+            }
+
             PuzzleTimer.Stop();
             var finalScore = CalculateScore();
 
@@ -855,6 +861,8 @@ namespace _100
         }
         private void SolvePuzzle(object sender, EventArgs e)
         {
+            if (PuzzleTimer.Enabled)
+                GamesPlayed++;
             PuzzleTimer.Stop();
 
             for (var r = 0; r < BoardSize; r++)
@@ -962,7 +970,7 @@ namespace _100
                 cboDifficulty.Text = lines[line];
                 line++;
 
-                cboTheme.Text = lines[line];
+                var theme = lines[line];
                 line++;
 
                 NotesMode = bool.Parse(lines[line]);
@@ -972,6 +980,7 @@ namespace _100
                 cboTarget.Text = TargetSum.ToString();
 
                 BuildGrid(BoardSize);
+                cboTheme.Text = theme;
                 solution2 = new int[BoardSize, BoardSize];
 
                 for (var r = 0; r < BoardSize; r++)
@@ -2555,6 +2564,7 @@ namespace _100
                 writer.WriteLine(TotalScore);
                 writer.WriteLine(BestScore);
                 writer.WriteLine(TotalTimePlayed);
+                writer.WriteLine(string.Join(",", Achievements));
             }
         }
 
@@ -2571,6 +2581,8 @@ namespace _100
             TotalScore = int.Parse(lines[3]);
             BestScore = int.Parse(lines[4]);
             TotalTimePlayed = int.Parse(lines[5]);
+            if (lines.Length > 6)
+                Achievements = new HashSet<string>(lines[6].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries));
 
             UpdatePlayerProfile();
         }
@@ -3379,6 +3391,8 @@ namespace _100
                             if (value != Convert.ToInt32(Grid[r, c].Tag))
                                 score += 10;
                         }
+                        else
+                            score += 5;
                     }
 
                     if (score == 0)
