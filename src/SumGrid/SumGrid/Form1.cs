@@ -130,8 +130,8 @@ namespace _100
         public Form1()
         {
             Text = "SumGrid: The Equal-Sum Puzzle";
-            Width = 912; // 912
-            Height = 680; // 680
+            Width = 912;
+            Height = 680;
             Icon = My.Resources.Resources.grid;
             CenterToScreen();
             MaximizeBox = false;
