@@ -41,7 +41,7 @@ namespace _100
         private int HintPenalty = 0;
         private Label lblHintCounter = new Label();
         private Button btnSolutions = new Button();
-        private int[,] solution2;
+        private int[,] Solution;
         private int TotalPuzzlesGenerated = 0;
         private int TotalCellsRevealed = 0;
         private int TotalCellsHidden = 0;
@@ -484,7 +484,7 @@ namespace _100
             BoardSize = size;
             BuildGrid(size);
             var solution = GenerateSolutionWithRandom(size, rnd);
-            solution2 = solution;
+            Solution = solution;
             for (var r = 0; r < size; r++)
             {
                 for (var c = 0; c < size; c++)
@@ -919,7 +919,7 @@ namespace _100
 
                     for (int r = 0; r < BoardSize; r++)
                         for (int c = 0; c < BoardSize; c++)
-                            sw.WriteLine(solution2[r, c]);
+                            sw.WriteLine(Solution[r, c]);
                 }
 
                 lblStatus.Text = "Complete Game State Saved";
@@ -981,7 +981,7 @@ namespace _100
 
                 BuildGrid(BoardSize);
                 cboTheme.Text = theme;
-                solution2 = new int[BoardSize, BoardSize];
+                Solution = new int[BoardSize, BoardSize];
 
                 for (var r = 0; r < BoardSize; r++)
                 {
@@ -1006,7 +1006,7 @@ namespace _100
                 {
                     for (var c = 0; c < BoardSize; c++)
                     {
-                        solution2[r, c] = int.Parse(lines[line]);
+                        Solution[r, c] = int.Parse(lines[line]);
                         line++;
                     }
                 }
@@ -1127,7 +1127,7 @@ namespace _100
 
         private void GetSolutions(object sender, EventArgs e)
         {
-            int count = CountSolutions(solution2, FixedCells, 2);
+            int count = CountSolutions(Solution, FixedCells, 2);
             Microsoft.VisualBasic.Interaction.MsgBox("Number of Solutions: " + count.ToString());
         }
 
@@ -1158,7 +1158,7 @@ namespace _100
             GenerateSolutionWithRandom(
                 size,
                 dailyRng);
-            solution2 = solution;
+            Solution = solution;
 
             for (var r = 0; r < size; r++)
             {
@@ -1849,7 +1849,7 @@ namespace _100
                 Environment.NewLine +
                 $"Generation Time: {generationMs:0.00} ms" +
                 Environment.NewLine +
-                $"Unique Solutions: {CountSolutions(solution2, FixedCells, 2)}";
+                $"Unique Solutions: {CountSolutions(Solution, FixedCells, 2)}";
         }
 
         private void TogglePuzzleCreator(
@@ -1861,7 +1861,7 @@ namespace _100
             if (CustomCreatorMode)
             {
                 BoardSize = Convert.ToInt32(cboSize.Text);
-                solution2 = new int[BoardSize, BoardSize];
+                Solution = new int[BoardSize, BoardSize];
                 BuildGrid(
                     Convert.ToInt32(cboSize.Text));
 
@@ -2870,7 +2870,7 @@ namespace _100
             {
                 var solutionCount =
                     CountSolutions(
-                        solution2,
+                        Solution,
                         FixedCells,
                         2);
 
@@ -3328,7 +3328,7 @@ namespace _100
             {
                 int solutions =
                     CountSolutions(
-                        solution2,
+                        Solution,
                         FixedCells,
                         2);
 
@@ -3433,7 +3433,7 @@ namespace _100
 
         private int GetUniquenessScore()
         {
-            var count = CountSolutions(solution2, FixedCells, 2);
+            var count = CountSolutions(Solution, FixedCells, 2);
 
             if (count == 1)
                 return 100;
