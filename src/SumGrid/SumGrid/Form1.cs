@@ -3158,7 +3158,7 @@ namespace _100
             }
         }
 
-        private void LocateMistakes2(object sender, EventArgs e)
+        private void LocateAllMistakes(object sender, EventArgs e)
         {
             var mistakes = new List<string>();
 
