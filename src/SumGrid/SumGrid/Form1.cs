@@ -275,7 +275,7 @@ namespace _100
             lblStats.Height = 230;
             lblStats.BackColor = Color.White;
             lblStats.Padding = new Padding(10);
-            lblStats.Text = $"Puzzle Generator Statistics";
+            lblStats.Text = "Puzzle Generator Statistics";
 
             btnProfile.Text = "Player Profile";
             btnProfile.Left = 744;
@@ -1836,7 +1836,7 @@ namespace _100
             LastGenerationTime = generationMs;
 
             lblStats.Text =
-                $"Puzzle Generator Statistics" + Environment.NewLine +
+                "Puzzle Generator Statistics" + Environment.NewLine +
                 $"Puzzles Generated: {TotalPuzzlesGenerated}" +
                 Environment.NewLine +
                 $"Last Puzzle Revealed Cells: {revealedCells}" +
@@ -2134,9 +2134,8 @@ namespace _100
 
             foreach (Control ctrl in Controls)
             {
-                if (ctrl is Button)
+                if (ctrl is Button b)
                 {
-                    Button b = (Button)ctrl;
                     b.FlatStyle = FlatStyle.Flat;
                     b.FlatAppearance.BorderSize = 0;
                     b.BackColor = Color.FromArgb(0, 120, 215);
