@@ -3514,15 +3514,15 @@ namespace _100
 
         private int GetDifficultyBalanceScore()
         {
-            var clues = 0;
+            var hiddenCells = 0;
 
             for (var r = 0; r < BoardSize; r++)
                 for (var c = 0; c < BoardSize; c++)
                     if (!FixedCells[r, c])
-                        clues++;
+                        hiddenCells++;
 
             var percentage =
-                (double)clues / (BoardSize * BoardSize);
+                (double)hiddenCells / (BoardSize * BoardSize);
 
             if (percentage < 0.2)
                 return 40;
