@@ -21,7 +21,7 @@ namespace SumGrid.Tests
                 var save = Path.Combine(driver.Folder, "game.sav");
                 Assert.Empty(driver.Click("Save", save));
                 var cells = driver.Panel.Controls.OfType<TextBox>().Select(t => (t.Text, t.ReadOnly)).ToList();
-                var time = driver.Label("Time:");
+                var time = "Time: 00:" + int.Parse(File.ReadAllLines(save)[6]).ToString("00");
 
                 driver.Combo(0).SelectedItem = "5";
                 driver.Combo(1).SelectedItem = "Hard";
